@@ -66,7 +66,7 @@ namespace PasswordExpiryNotifier
             MainNotifyIcon.Text = "Password Expiry Notifier";
             MainNotifyIcon.Visible = true;
             MainNotifyIcon.Icon = Properties.Resources.key;
-            MainNotifyIcon.ContextMenu = new ContextMenu(new MenuItem[] { new MenuItem("Settings...", (a1, a2) => { new ChangeExpiryPeriod().Show(); }), new MenuItem("Check", (a1, a2) => { Password.Check(); }), new MenuItem("Exit", (a1, a2) => { Application.Exit(); }) });
+            MainNotifyIcon.ContextMenu = new ContextMenu(new MenuItem[] { new MenuItem("Settings...", (a1, a2) => { new ChangeExpiryPeriod().Show(); }), new MenuItem("Check", (a1, a2) => { Password.Check(); }), new MenuItem("Exit", (a1, a2) => { MainNotifyIcon.Dispose(); Application.Exit(); }) });
 
             Task.Factory.StartNew(() => { Password.Check(); });
 
