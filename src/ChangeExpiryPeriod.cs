@@ -8,7 +8,7 @@ namespace PasswordExpiryNotifier
         {
             Text = "Password Expiry Notifier";
             ClientSize = new System.Drawing.Size(240, 70);
-            var Days = new NumericUpDown { Left = 150, Top = 10, Width = 80, Minimum = 1, Maximum = 366, Value = Properties.Settings.Default.ExpiryPeriod };
+            var Days = new NumericUpDown { Left = 150, Top = 10, Width = 80, Minimum = 1, Maximum = int.MaxValue, Value = Properties.Settings.Default.ExpiryPeriod };
             var OK = new Button { Text = "OK", Left = 155, Top = 40 };
             OK.Click += (a1, a2) =>
             {
