@@ -50,7 +50,7 @@ namespace PasswordExpiryNotifier
             catch (Exception ex)
             {
                 Program.MainNotifyIcon.Icon = Properties.Resources.key;
-                Program.MainNotifyIcon.Text = string.Format("Error ({0})", ex.Message);
+                Program.MainNotifyIcon.Text = string.Format("Error ({0})", ex.Message.Length > 55 ? ex.Message.Substring(0, 55) : ex.Message);
             }
         }
     }

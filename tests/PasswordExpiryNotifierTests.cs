@@ -71,6 +71,11 @@ public class PasswordExpiryNotifierTests
     {
         var Notify = Program.MainNotifyIcon = new NotifyIcon();
 
+        Settings.Default.ExpiryPeriod = 3000000;
+        Password.Check();
+        Assert.Equal(Pixel(Resources.key), Pixel(Notify.Icon));
+        Assert.StartsWith("Error (The added or subtracted value", Notify.Text);
+
         ExpireIn(10);
         Password.Check();
         Assert.Equal(Pixel(Resources.key_green), Pixel(Notify.Icon));
