@@ -58,6 +58,7 @@ namespace PasswordExpiryNotifier
     static class Program
     {
         public static NotifyIcon MainNotifyIcon { get; set; }
+        static SynchronizationContext MainThread;
 
         [STAThread]
         static void Main()
@@ -68,7 +69,8 @@ namespace PasswordExpiryNotifier
             MainNotifyIcon.Icon = Properties.Resources.key;
             MainNotifyIcon.ContextMenu = new ContextMenu(new MenuItem[] { new MenuItem("Settings...", (a1, a2) => { new ChangeExpiryPeriod().Show(); }), new MenuItem("Check", (a1, a2) => { Password.Check(); }), new MenuItem("Exit", (a1, a2) => { MainNotifyIcon.Dispose(); Application.Exit(); }) });
 
-            Task.Factory.StartNew(() => { Password.Check(); });
+            MainThread = new WindowsFormsSynchronizationContext();
+            Task.Factory.StartNew(() => { MainThread.Send(a => Password.Check(), null); });
 
             SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
 
@@ -86,7 +88,7 @@ namespace PasswordExpiryNotifier
                 {
                     // The check waits 16 seconds after resume before it runs.
                     Thread.Sleep(16000);
-                    Password.Check();
+                    MainThread.Send(a => Password.Check(), null);
                 });
             }
         }
