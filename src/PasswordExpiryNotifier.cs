@@ -18,7 +18,10 @@ namespace PasswordExpiryNotifier
                 // Expiry is the last password change plus ExpiryPeriod days (30 by default). If
                 // the account has no recorded change date, .Value throws and the catch shows the
                 // plain key icon instead.
-                PasswordExpires = UserPrincipal.Current.LastPasswordSet.Value.AddDays(Properties.Settings.Default.ExpiryPeriod);
+                using (var Principal = UserPrincipal.Current)
+                {
+                    PasswordExpires = Principal.LastPasswordSet.Value.AddDays(Properties.Settings.Default.ExpiryPeriod);
+                }
 
                 var PasswordExpiresDuration = PasswordExpires - DateTime.Now;
                 // Days truncates toward zero, so 5.9 days left counts as 5 (yellow). Even 0.9 days

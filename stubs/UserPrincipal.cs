@@ -1,12 +1,13 @@
-// Stand-in for System.DirectoryServices.AccountManagement, which Mono lacks: only the two members that the
+// Stand-in for System.DirectoryServices.AccountManagement, which Mono lacks: only the members that the
 // program calls. Current reads the local account database, /etc/shadow, the line of Environment.UserName;
-// LastPasswordSet is its third field (days since 1970-01-01), null where that field is empty.
+// LastPasswordSet is its third field (days since 1970-01-01), null where that field is empty. Dispose has
+// nothing to release.
 using System.IO;
 using System.Linq;
 
 namespace System.DirectoryServices.AccountManagement
 {
-    public class UserPrincipal
+    public class UserPrincipal : IDisposable
     {
         public DateTime? LastPasswordSet { get; private set; }
 
@@ -18,5 +19,7 @@ namespace System.DirectoryServices.AccountManagement
                 return new UserPrincipal { LastPasswordSet = Fields[2] == "" ? (DateTime?)null : new DateTime(1970, 1, 1).AddDays(int.Parse(Fields[2])) };
             }
         }
+
+        public void Dispose() { }
     }
 }
