@@ -10,7 +10,7 @@ namespace PasswordExpiryNotifier
             ClientSize = new System.Drawing.Size(240, 70);
             var Days = new NumericUpDown { Left = 150, Top = 10, Width = 80, Minimum = 1, Maximum = int.MaxValue, Value = Properties.Settings.Default.ExpiryPeriod };
             var OK = new Button { Text = "OK", Left = 155, Top = 40 };
-            OK.Click += (a1, a2) =>
+            OK.Click += (sender, e) =>
             {
                 Properties.Settings.Default.ExpiryPeriod = (int)Days.Value;
                 Properties.Settings.Default.Save();

@@ -70,10 +70,10 @@ namespace PasswordExpiryNotifier
             MainNotifyIcon.Text = "Password Expiry Notifier";
             MainNotifyIcon.Visible = true;
             MainNotifyIcon.Icon = Properties.Resources.key;
-            MainNotifyIcon.ContextMenu = new ContextMenu(new MenuItem[] { new MenuItem("Settings...", (a1, a2) => { new ChangeExpiryPeriod().Show(); }), new MenuItem("Check", (a1, a2) => { Password.Check(); }), new MenuItem("Exit", (a1, a2) => { MainNotifyIcon.Dispose(); Application.Exit(); }) });
+            MainNotifyIcon.ContextMenu = new ContextMenu(new MenuItem[] { new MenuItem("Settings...", (sender, e) => { new ChangeExpiryPeriod().Show(); }), new MenuItem("Check", (sender, e) => { Password.Check(); }), new MenuItem("Exit", (sender, e) => { MainNotifyIcon.Dispose(); Application.Exit(); }) });
 
             MainThread = new WindowsFormsSynchronizationContext();
-            Task.Factory.StartNew(() => { MainThread.Send(a => Password.Check(), null); });
+            Task.Factory.StartNew(() => { MainThread.Send(state => Password.Check(), null); });
 
             SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
 
@@ -91,7 +91,7 @@ namespace PasswordExpiryNotifier
                 {
                     // The check waits 16 seconds after resume before it runs.
                     Thread.Sleep(16000);
-                    MainThread.Send(a => Password.Check(), null);
+                    MainThread.Send(state => Password.Check(), null);
                 });
             }
         }
